@@ -47,7 +47,7 @@ internal sealed class SetupLocalizationService
 
         foreach (var pair in values)
         {
-            text = text.Replace("{" + pair.Key + "}", pair.Value ?? string.Empty, StringComparison.Ordinal);
+            text = text.Replace("{" + pair.Key + "}", pair.Value ?? string.Empty);
         }
 
         return text;

@@ -1210,12 +1210,12 @@ internal sealed class SetupForm : Form
         {
         }
 
-        return new[] { NormalizeDriveRoot(Path.GetPathRoot(Environment.SystemDirectory) ?? "C:\\") };
+        return new[] { NormalizeDriveRoot(GetPathRoot(Environment.SystemDirectory) ?? "C:\\") };
     }
 
     private static string DetectDefaultInstallDriveRoot()
     {
-        var programFilesRoot = NormalizeDriveRoot(Path.GetPathRoot(
+        var programFilesRoot = NormalizeDriveRoot(GetPathRoot(
             Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)));
         var drives = GetEligibleInstallDriveRoots();
 
@@ -1229,11 +1229,17 @@ internal sealed class SetupForm : Form
     {
         var normalized = !string.IsNullOrWhiteSpace(driveRoot)
             ? Path.GetPathRoot(driveRoot) ?? driveRoot.Trim()
-            : Path.GetPathRoot(Environment.SystemDirectory) ?? "C:\\";
+            : GetPathRoot(Environment.SystemDirectory) ?? "C:\\";
 
         return normalized.EndsWith(Path.DirectorySeparatorChar)
             ? normalized
             : $"{normalized}{Path.DirectorySeparatorChar}";
+    }
+
+    // .NET Framework/Mono bos yol icin hata firlatir; bos degerde null donup "C:\\" varsayilanina duser.
+    private static string? GetPathRoot(string? path)
+    {
+        return string.IsNullOrEmpty(path) ? null : Path.GetPathRoot(path);
     }
 
     private static string BuildBackendInstallDir(string driveRoot)
@@ -1254,7 +1260,7 @@ internal sealed class SetupForm : Form
     private static string BuildInstallDir(string driveRoot, string folderName)
     {
         var normalizedDriveRoot = NormalizeDriveRoot(driveRoot);
-        var defaultProgramFilesRoot = NormalizeDriveRoot(Path.GetPathRoot(
+        var defaultProgramFilesRoot = NormalizeDriveRoot(GetPathRoot(
             Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles)));
 
         if (string.Equals(normalizedDriveRoot, defaultProgramFilesRoot, StringComparison.OrdinalIgnoreCase))
@@ -1480,7 +1486,7 @@ internal sealed class SetupForm : Form
         {
             try
             {
-                using var listener = new TcpListener(IPAddress.Loopback, port);
+                var listener = new TcpListener(IPAddress.Loopback, port);
                 listener.Start();
                 listener.Stop();
                 return true;

@@ -1,0 +1,8 @@
+namespace SetupBootstrapper;
+
+internal enum SetupAction
+{
+    Install,
+    Update,
+    Uninstall
+}

@@ -1,0 +1,7 @@
+namespace SetupBootstrapper;
+
+internal enum SetupInstallMode
+{
+    Full,
+    ClientOnly
+}
