@@ -330,7 +330,7 @@ internal sealed class SetupForm : Form
 
         Label lblRegisterHost = new()
         {
-            Text = L("setup.register.field.selfqr_host", "SelfQR Host:"),
+            Text = L("setup.register.field.torrodor_host", "SelfQR Host:"),
             Location = new Point(18, 22),
             AutoSize = true,
         };
@@ -486,13 +486,13 @@ internal sealed class SetupForm : Form
             lblPort.Text = L("setup.install.field.db_port", "MariaDB Port:");
             lblDbPass.Text = L("setup.install.field.db_password", "MariaDB Root Parolasi:");
             chkShowPass.Text = L("setup.common.show", "Goster");
-            lblSyncTitle.Text = L("setup.install.section.selfqr", "Web Veri Senkron Ayarlari (SelfQR)");
-            lblSyncHost.Text = L("setup.install.field.selfqr_host", "SelfQR Host:");
-            lblSyncUser.Text = L("setup.install.field.selfqr_username", "Web Kullanici Adi:");
-            lblSyncPass.Text = L("setup.install.field.selfqr_password", "Web Sifre:");
+            lblSyncTitle.Text = L("setup.install.section.torrodor", "Web Veri Senkron Ayarlari (SelfQR)");
+            lblSyncHost.Text = L("setup.install.field.torrodor_host", "SelfQR Host:");
+            lblSyncUser.Text = L("setup.install.field.torrodor_username", "Web Kullanici Adi:");
+            lblSyncPass.Text = L("setup.install.field.torrodor_password", "Web Sifre:");
             btnCancel.Text = L("setup.common.cancel", "Iptal");
 
-            lblRegisterHost.Text = L("setup.register.field.selfqr_host", "SelfQR Host:");
+            lblRegisterHost.Text = L("setup.register.field.torrodor_host", "SelfQR Host:");
             lblRegisterRestaurant.Text = L("setup.register.field.restaurant_name", "Restoran Adi:");
             lblRegisterDomain.Text = L("setup.register.field.domain", "Alan Adi:");
             lblRegisterEmail.Text = L("setup.register.field.email", "E-posta:");
@@ -936,7 +936,7 @@ internal sealed class SetupForm : Form
                 if (string.IsNullOrWhiteSpace(selfQrHost))
                 {
                     MessageBox.Show(
-                        L("setup.validation.selfqr_host_required", "Webten veri cekebilmek icin SelfQR host alani zorunludur."),
+                        L("setup.validation.torrodor_host_required", "Webten veri cekebilmek icin SelfQR host alani zorunludur."),
                         L("setup.common.error_title", "Hata"),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Warning
@@ -947,7 +947,7 @@ internal sealed class SetupForm : Form
                 if (string.IsNullOrWhiteSpace(selfQrUser) || string.IsNullOrWhiteSpace(selfQrPass))
                 {
                     MessageBox.Show(
-                        L("setup.validation.selfqr_credentials_required", "Lutfen kayit olun ya da kullanici adi ve sifrenizi girin."),
+                        L("setup.validation.torrodor_credentials_required", "Lutfen kayit olun ya da kullanici adi ve sifrenizi girin."),
                         L("setup.validation.missing_info_title", "Eksik Bilgi"),
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Warning
