@@ -25,12 +25,14 @@ internal sealed class FormDriver : IDisposable
     public IEnumerable<Control> All(Control? root = null) =>
         (root ?? Form).Controls.Cast<Control>().SelectMany(control => new[] { control }.Concat(All(control)));
 
-    public T Find<T>(string text) where T : Control => All().OfType<T>().First(control => control.Text == text);
+    public T Find<T>(string text, Control? root = null) where T : Control => All(root).OfType<T>().First(control => control.Text == text);
+
+    public TabControl Tabs => All().OfType<TabControl>().Single();
 
     // Text boxes stand 3 px above their label, in the same tab.
-    public TextBox Field(string label)
+    public TextBox Field(string label, Control? root = null)
     {
-        var found = Find<Label>(label);
+        var found = Find<Label>(label, root);
         return found.Parent.Controls.OfType<TextBox>().Single(box => box.Top == found.Top - 3);
     }
 
@@ -51,14 +53,18 @@ internal sealed class FormDriver : IDisposable
         };
         timer.Start();
         Find<Button>(button).PerformClick();
+        WaitUntil(() => message is not null || done?.Invoke() == true);
+        return message;
+    }
+
+    public static void WaitUntil(Func<bool> done)
+    {
         var deadline = DateTime.UtcNow.AddSeconds(15);
-        while (message is null && done?.Invoke() != true && DateTime.UtcNow < deadline)
+        while (!done() && DateTime.UtcNow < deadline)
         {
             Application.DoEvents();
             Thread.Sleep(10);
         }
-
-        return message;
     }
 
     public static int FreePort()

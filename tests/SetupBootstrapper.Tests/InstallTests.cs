@@ -51,7 +51,7 @@ public class InstallTests
         using var driver = new FormDriver();
         driver.Find<ComboBox>("Tam kurulum (servis + MariaDB + client)").SelectedIndex = 1;
         Assert.False(driver.Field("MariaDB Port:").Visible);
-        Assert.False(driver.All().OfType<TabControl>().Single().TabPages[1].Enabled);
+        Assert.False(driver.Tabs.TabPages[1].Enabled);
         driver.Field("Ana Sunucu IP/Host:").Text = "127.0.0.1";
         driver.Field("Ana Sunucu API Port:").Text = "5000";
 
