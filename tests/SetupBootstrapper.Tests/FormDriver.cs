@@ -4,7 +4,8 @@ using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+// One collection on one xunit thread: Mono posts every WinForms continuation to the thread that made the first form.
+[assembly: CollectionBehavior(CollectionBehavior.CollectionPerAssembly, MaxParallelThreads = 1)]
 
 namespace SetupBootstrapper.Tests;
 
