@@ -87,28 +87,19 @@ public class InstallTests
     }
 
     [Theory]
-    [InlineData("MariaDB Port:", "80", "Gecerli bir MariaDB port numarasi girin (1024-65535).")]
-    [InlineData("API Port:", "70000", "Gecerli bir API port numarasi girin (1024-65535).")]
-    [InlineData("Lokal API IP:", "bad host!", "Telefonlarin erisecegi gecerli bir lokal IP veya host girin.")]
-    [InlineData("MariaDB Root Parolasi:", "", "MariaDB root parolasi bos birakilamaz.")]
-    [InlineData("Web Sifre:", "", "Lutfen kayit olun ya da kullanici adi ve sifrenizi girin.")]
-    public void Install_refuses_an_invalid_field(string label, string value, string expected)
+    [InlineData("MariaDB Port:", "80", "Hata", "Gecerli bir MariaDB port numarasi girin (1024-65535).")]
+    [InlineData("API Port:", "70000", "Hata", "Gecerli bir API port numarasi girin (1024-65535).")]
+    [InlineData("Lokal API IP:", "bad host!", "Hata", "Telefonlarin erisecegi gecerli bir lokal IP veya host girin.")]
+    [InlineData("MariaDB Root Parolasi:", "", "Hata", "MariaDB root parolasi bos birakilamaz.")]
+    [InlineData("TorroDor Host:", " ", "Hata", "Webten veri cekebilmek icin TorroDor host alani zorunludur.")]
+    [InlineData("Web Sifre:", "", "Eksik Bilgi", "Lutfen kayit olun ya da kullanici adi ve sifrenizi girin.")]
+    public void Install_refuses_an_invalid_field(string label, string value, string caption, string expected)
     {
         using var driver = ReadyFullInstall();
         driver.Field(label).Text = value;
 
         AssertRefused(driver, expected, driver.Click("Kurulumu Baslat"));
-    }
-
-    [Fact]
-    public void Missing_web_credentials_are_reported_as_missing_info()
-    {
-        using var driver = ReadyFullInstall();
-        driver.Field("Web Kullanici Adi:").Text = " ";
-
-        driver.Click("Kurulumu Baslat");
-
-        Assert.Equal("Eksik Bilgi", driver.Caption);
+        Assert.Equal(caption, driver.Caption);
     }
 
     [Fact]
