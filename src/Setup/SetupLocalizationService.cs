@@ -251,7 +251,7 @@ internal sealed class SetupLocalizationService
 
             foreach (var translation in translations)
             {
-                var languageCode = NormalizeLanguageCode(translation.LanguageCode);
+                var languageCode = (translation.LanguageCode ?? string.Empty).Trim();
                 var text = (translation.Text ?? string.Empty).Trim();
                 if (text.Length == 0)
                 {

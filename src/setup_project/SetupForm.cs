@@ -27,7 +27,7 @@ internal sealed class SetupForm : Form
     private bool _languageComboUpdating;
     public int         SelectedPort       { get; private set; } = 3313;
     public int         SelectedApiPort    { get; private set; } = 5000;
-    public string      SelectedDbPassword { get; private set; } = "10231";
+    public string      SelectedDbPassword { get; private set; } = GenerateDbPassword();
     public string      SelectedLocalApiHost { get; private set; } = DetectSuggestedLocalApiHost();
     public string      SelectedSelfQrHost { get; private set; } = "https://test.tablehost.example";
     public string      SelectedSelfQrUsername { get; private set; } = string.Empty;
@@ -257,7 +257,7 @@ internal sealed class SetupForm : Form
         Label lblDbPass = new() { Location = new Point(18, 188), AutoSize = true };
         TextBox txtPass = new()
         {
-            Text = "10231",
+            Text = SelectedDbPassword,
             Location = new Point(162, 185), Width = 184, PasswordChar = '●',
         };
         CheckBox chkShowPass = new()
@@ -690,6 +690,7 @@ internal sealed class SetupForm : Form
         void ApplyInstallModeLayout(SetupInstallMode mode)
         {
             var clientOnly = mode == SetupInstallMode.ClientOnly;
+            var modeChanged = SelectedInstallMode != mode;
             SelectedInstallMode = mode;
             blankTab.Enabled = !clientOnly;
             if (clientOnly && ReferenceEquals(tabs.SelectedTab, blankTab))
@@ -732,12 +733,12 @@ internal sealed class SetupForm : Form
                 ? L("setup.window.title.client", "Adisyon Client Kurulumu")
                 : L("setup.window.title.service", "Adisyon Service Kurulumu");
 
-            if (clientOnly)
+            if (modeChanged && clientOnly)
             {
                 txtLocalApiHost.Text = SelectedClientServerHost;
                 txtApiPort.Text = SelectedClientServerApiPort.ToString();
             }
-            else
+            else if (modeChanged)
             {
                 txtLocalApiHost.Text = string.IsNullOrWhiteSpace(SelectedLocalApiHost)
                     ? DetectSuggestedLocalApiHost()
@@ -1323,6 +1324,15 @@ internal sealed class SetupForm : Form
 
         [JsonPropertyName("parola")]
         public string Parola { get; set; } = string.Empty;
+    }
+
+    private static string GenerateDbPassword()
+    {
+        const string chars = "abcdefghijkmnopqrstuvwxyzABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+        var bytes = new byte[16];
+        using var random = System.Security.Cryptography.RandomNumberGenerator.Create();
+        random.GetBytes(bytes);
+        return new string(bytes.Select(b => chars[b % chars.Length]).ToArray());
     }
 
     private static string GenerateSlug(string value)

@@ -29,6 +29,7 @@ public class InstallTests
     {
         using var driver = ReadyFullInstall();
         var apiPort = int.Parse(driver.Field("API Port:").Text);
+        var dbPassword = driver.Field("MariaDB Root Parolasi:").Text;
 
         Assert.Null(driver.Click("Kurulumu Baslat", () => driver.Form.Confirmed));
 
@@ -36,7 +37,11 @@ public class InstallTests
         Assert.Equal(SetupAction.Install, form.RequestedAction);
         Assert.Equal(SetupInstallMode.Full, form.SelectedInstallMode);
         Assert.Equal(apiPort, form.SelectedApiPort);
-        Assert.Equal("10231", form.SelectedDbPassword);
+        Assert.Equal(dbPassword, form.SelectedDbPassword);
+        using (var other = new FormDriver())
+        {
+            Assert.NotEqual(dbPassword, other.Field("MariaDB Root Parolasi:").Text);
+        }
         Assert.Equal(("demo", "secret1"), (form.SelectedSelfQrUsername, form.SelectedSelfQrPassword));
         Assert.Equal("/", form.SelectedInstallDriveRoot);
         Assert.Equal("/SelmeTraServer", form.SelectedBackendInstallDir);

@@ -10,7 +10,7 @@ public class LocalizationTests
         {"success":true,"data":{"labellar":[
           {"label_key":"setup.install.tab.setup","varsayilan_metin":"Kurulum Yap","ceviriler":[{"dil_kodu":"en","metin":"Install"}]},
           {"label_key":"setup.install.field.torrodor_username","ceviriler":[{"dil_kodu":"en","metin":"Web User Name:"}]},
-          {"label_key":"setup.common.cancel","ceviriler":[{"dil_kodu":"de","metin":"Abbrechen"}]}]}}
+          {"label_key":"setup.common.cancel","ceviriler":[{"dil_kodu":"de","metin":"Abbrechen"},{"dil_kodu":"ja","metin":"Kyanseru"}]}]}}
         """;
 
     private static SetupLocalizationService Service => SetupLocalizationService.Current;
@@ -29,6 +29,7 @@ public class LocalizationTests
         using var server = new FakeWebServer(path => path == "/admin.php" ? (200, Labels) : (404, "{}"));
         using var driver = new FormDriver(host: server.Url);
         var languages = driver.Find<ComboBox>("Turkce (TR)");
+        driver.Field("API Port:").Text = "5055";
         try
         {
             Choose(languages, "en");
@@ -37,6 +38,7 @@ public class LocalizationTests
             Assert.Equal("Install", driver.Tabs.TabPages[0].Text);
             Assert.NotNull(driver.Field("Web User Name:"));
             Assert.Equal("Iptal", driver.Find<Button>("Iptal").Text);
+            Assert.Equal("5055", driver.Field("API Port:").Text);
             Assert.Contains(server.Requests, request => request.StartsWith("GET /admin.php?endpoint=ui_label_bootstrap&areas=setup"));
 
             Choose(languages, "tr");
