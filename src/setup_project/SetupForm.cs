@@ -170,7 +170,7 @@ internal sealed class SetupForm : Form
             BackColor = Color.White,
             Padding = new Padding(0),
         };
-        var blankTab = new TabPage
+        var registerTab = new TabPage
         {
             Text = L("setup.install.tab.register", "Kayit Ol"),
             BackColor = Color.White,
@@ -178,7 +178,7 @@ internal sealed class SetupForm : Form
         };
 
         tabs.TabPages.Add(setupTab);
-        tabs.TabPages.Add(blankTab);
+        tabs.TabPages.Add(registerTab);
 
         // ===== Kurulum Tipi =====
         Label lblInstallMode = new() { Location = new Point(18, 20), AutoSize = true };
@@ -480,7 +480,7 @@ internal sealed class SetupForm : Form
             }
 
             setupTab.Text = L("setup.install.tab.setup", "Kurulum Yap");
-            blankTab.Text = L("setup.install.tab.register", "Kayit Ol");
+            registerTab.Text = L("setup.install.tab.register", "Kayit Ol");
             lblInstallMode.Text = L("setup.install.field.install_mode", "Kurulum Tipi:");
             lblInstallDrive.Text = L("setup.install.field.install_drive", "Kurulum Diski:");
             lblPort.Text = L("setup.install.field.db_port", "MariaDB Port:");
@@ -692,8 +692,8 @@ internal sealed class SetupForm : Form
             var clientOnly = mode == SetupInstallMode.ClientOnly;
             var modeChanged = SelectedInstallMode != mode;
             SelectedInstallMode = mode;
-            blankTab.Enabled = !clientOnly;
-            if (clientOnly && ReferenceEquals(tabs.SelectedTab, blankTab))
+            registerTab.Enabled = !clientOnly;
+            if (clientOnly && ReferenceEquals(tabs.SelectedTab, registerTab))
             {
                 tabs.SelectedTab = setupTab;
             }
@@ -1003,7 +1003,7 @@ internal sealed class SetupForm : Form
             }
         );
 
-        blankTab.Controls.AddRange(new Control[]
+        registerTab.Controls.AddRange(new Control[]
             {
                 lblRegisterHost, txtRegisterHost,
                 lblRegisterRestaurant, txtRegisterRestaurant,
