@@ -247,7 +247,7 @@ internal sealed class SetupForm : Form
             Text = "5000", Location = new Point(162, 117), Width = 80, MaxLength = 5,
         };
 
-        Label lblPass = new() { Location = new Point(18, 152), AutoSize = true };
+        Label lblLocalApiHost = new() { Location = new Point(18, 152), AutoSize = true };
         TextBox txtLocalApiHost = new()
         {
             Text = SelectedLocalApiHost,
@@ -717,7 +717,7 @@ internal sealed class SetupForm : Form
             lblApiPort.Text = clientOnly
                 ? L("setup.install.field.server_api_port", "Ana Sunucu API Port:")
                 : L("setup.install.field.api_port", "API Port:");
-            lblPass.Text = clientOnly
+            lblLocalApiHost.Text = clientOnly
                 ? L("setup.install.field.server_host", "Ana Sunucu IP/Host:")
                 : L("setup.install.field.local_api_host", "Lokal API IP:");
             lblModeNote.Text = clientOnly
@@ -993,7 +993,7 @@ internal sealed class SetupForm : Form
                 lblPort, txtPort,
                 lblInstallDrive, cmbInstallDrive,
                 lblApiPort, txtApiPort,
-                lblPass, txtLocalApiHost,
+                lblLocalApiHost, txtLocalApiHost,
                 lblDbPass, txtPass, chkShowPass,
                 syncSep,
                 lblSyncTitle, lblSyncHost, txtSyncHost,
