@@ -8,6 +8,7 @@ using System.Net.NetworkInformation;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Net.Mail;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -67,7 +68,7 @@ internal sealed class SetupForm : Form
         return _localization.Format(key, fallback, map);
     }
 
-    private async System.Threading.Tasks.Task RefreshLocalizationAsync(string host, bool force = false)
+    private async Task RefreshLocalizationAsync(string host, bool force = false)
     {
         await _localization.RefreshAsync(host, force, CancellationToken.None);
     }
@@ -1330,7 +1331,7 @@ internal sealed class SetupForm : Form
     {
         const string chars = "abcdefghijkmnopqrstuvwxyzABCDEFGHJKLMNPQRSTUVWXYZ23456789";
         var bytes = new byte[16];
-        using var random = System.Security.Cryptography.RandomNumberGenerator.Create();
+        using var random = RandomNumberGenerator.Create();
         random.GetBytes(bytes);
         return new string(bytes.Select(b => chars[b % chars.Length]).ToArray());
     }
