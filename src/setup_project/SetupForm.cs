@@ -239,13 +239,13 @@ internal sealed class SetupForm : Form
         Label lblPort = new() { Location = new Point(18, 84), AutoSize = true };
         TextBox txtPort = new()
         {
-            Text = "3313", Location = new Point(162, 81), Width = 80, MaxLength = 5,
+            Text = SelectedPort.ToString(), Location = new Point(162, 81), Width = 80, MaxLength = 5,
         };
 
         Label lblApiPort = new() { Location = new Point(18, 120), AutoSize = true };
         TextBox txtApiPort = new()
         {
-            Text = "5000", Location = new Point(162, 117), Width = 80, MaxLength = 5,
+            Text = SelectedApiPort.ToString(), Location = new Point(162, 117), Width = 80, MaxLength = 5,
         };
 
         Label lblLocalApiHost = new() { Location = new Point(18, 152), AutoSize = true };
