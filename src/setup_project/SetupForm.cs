@@ -734,12 +734,17 @@ internal sealed class SetupForm : Form
                 ? L("setup.window.title.client", "Adisyon Client Kurulumu")
                 : L("setup.window.title.service", "Adisyon Service Kurulumu");
 
-            if (modeChanged && clientOnly)
+            if (!modeChanged)
+            {
+                return;
+            }
+
+            if (clientOnly)
             {
                 txtLocalApiHost.Text = SelectedClientServerHost;
                 txtApiPort.Text = SelectedClientServerApiPort.ToString();
             }
-            else if (modeChanged)
+            else
             {
                 txtLocalApiHost.Text = string.IsNullOrWhiteSpace(SelectedLocalApiHost)
                     ? DetectSuggestedLocalApiHost()
